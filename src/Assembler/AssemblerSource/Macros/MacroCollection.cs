@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+
+
+
+namespace Assembler
+{
+  ///////////////////////////////////////////////////////////////////////////////////////////////////
+  /// <summary>
+  /// Macro collection.
+  /// </summary>
+  public class MacroCollection
+  {
+    // Macro list.
+    public List<Macro> Items = new List<Macro>();
+
+    //* Methods
+    //////////////////////////////////////////////////////////////////////////////////////////////
+    /// <summary>
+    /// Add macro.
+    /// </summary>
+    public Macro Add(CodeLine codeLine)
+    {
+      Macro macro = new Macro();
+
+      if (macro.CreateMacro(codeLine))
+        Items.Add(macro);
+      else
+        macro = null;
+
+      return macro;
+    }
+
+    //* Methods
+    //////////////////////////////////////////////////////////////////////////////////////////////
+    /// <summary>
+    /// Add function.
+    /// </summary>
+    public Macro AddFunction(CodeLine codeLine)
+    {
+      Macro macro = new Macro();
+
+      if (macro.CreateFunction(codeLine))
+        Items.Add(macro);
+      else
+        macro = null;
+
+      return macro;
+    }
+
+    //* Methods
+    //////////////////////////////////////////////////////////////////////////////////////////////
+    /// <summary>
+    /// Contains macro?
+    /// </summary>
+    public bool Contains(string name)
+    {
+      if (Get(name) != null)
+        return true;
+
+      return false;
+    }
+
+    //* Methods
+    //////////////////////////////////////////////////////////////////////////////////////////////
+    /// <summary>
+    /// Get macro.
+    /// </summary>
+    public Macro Get(string name)
+    {
+      return Items.Find(itemData => itemData.Name == name);
+    }
+  }
+}

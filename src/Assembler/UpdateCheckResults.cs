@@ -1,0 +1,10 @@
+namespace Assembler
+{
+    public enum UpdateCheckResults
+    {
+        UpdateNotFound,
+        UpdateFound,
+        FileNotFound,
+        NetworkIssue
+    }
+}
