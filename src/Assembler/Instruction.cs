@@ -167,7 +167,7 @@ namespace Assembler
                     }
                     value2 = address + 3 + offset;
                 }
-                else if (this.Endianness == EndianType.Little)
+                else if (this.Endianness == EndianType.LittleEndian)
                 {
                     value = (operands[1] << 8) | operands[0];
                 }

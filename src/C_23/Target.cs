@@ -453,7 +453,7 @@ namespace Assembler
 
             this.Segments.Current.Labels.Add( label );
 
-            if( !this.Segments.Current.AddressDefined && label.Type == LabelTypes.Address )
+            if( !this.Segments.Current.AddressDefined && label.Type == LabelTypes.MemoryAddress )
             {
                 label.IsRelocatable = true;
             }
@@ -490,7 +490,7 @@ namespace Assembler
         {
             foreach( Label label in segment.Labels )
             {
-                if( label.Type == LabelTypes.Address && label.IsRelocatable )
+                if( label.Type == LabelTypes.MemoryAddress && label.IsRelocatable )
                 {
                     return true;
                 }
@@ -503,7 +503,7 @@ namespace Assembler
         {
             foreach( Label label in segment.Labels )
             {
-                if(label.Type == LabelTypes.Address && label.IsRelocatable && label.LineNumberStart >= lineNumber )
+                if(label.Type == LabelTypes.MemoryAddress && label.IsRelocatable && label.LineNumberStart >= lineNumber )
                 {
                     label.Value += adjustment;
                 }

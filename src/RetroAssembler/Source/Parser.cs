@@ -2088,8 +2088,8 @@ namespace Assembler
                     break;
 
                 // MOS 65C02, WDC 65C02
-                case CpuTypes.M65C02:
-                case CpuTypes.WDC65C02:
+                case CpuTypes.W65C02:
+                case CpuTypes.W65SC02:
                     type = IdentifyAddressingType_MOS65C02(is8bitValue, isUndefined);
                     break;
             }
