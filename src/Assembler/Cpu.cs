@@ -99,6 +99,7 @@ namespace Assembler {
             switch (Type) {
                 case CpuTypes.M6502:
                 case CpuTypes.W65C02:
+                case CpuTypes.W65SC02:
                     instruction = GetInstruction("jsr", AddressingTypes.A16);
                     break;
             }
@@ -109,6 +110,7 @@ namespace Assembler {
             switch (Type) {
                 case CpuTypes.M6502:
                 case CpuTypes.W65C02:
+                case CpuTypes.W65SC02:
                     instruction = GetInstruction("rts", AddressingTypes.None);
                     break;
             }

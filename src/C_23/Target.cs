@@ -122,7 +122,7 @@ namespace Assembler
                 segment.AddressDefined = true;
             }
 
-            segment.SetMemory( this.MemorySizeKB, startAddress);
+            segment.SetMemory( memorySizeKB, startAddress);
 
             if( !this.Segments.Add( segment ) )
             {

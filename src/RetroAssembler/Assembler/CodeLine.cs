@@ -525,6 +525,7 @@ namespace Assembler
             else if (type == TokenTypes.Unknown)
             {
                 token.ErrorType = TokenErrorTypes.InvalidToken;
+                token.Text = c.ToString();
             }
 
             else if (forText.Length > 0)
