@@ -41,5 +41,39 @@ namespace Assembler.Tests
             Assert.Equal(5, t64[0x24]);
             Assert.Equal("S-CODE          ", Encoding.ASCII.GetString(t64, 0x70, 16));
         }
+    
+        [Fact]
+        public void D64IsMadeFromTheT64ByC1541AtVicePath()
+        {
+            string root = Helper.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs", "c1541")))
+            {
+                root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
+            }
+
+            RunWithSettings("<add key=\"VicePath\" value=\"" + Path.Combine(root, "stubs") + "\"/>", "-O=d64", "hello.asm");
+
+            AssertAllOk();
+            Assert.False(File.Exists(Helper.GetTestFilePath("hello.t64")));
+            byte[] d64 = Bytes("hello.d64");
+            Assert.Equal(174848, d64.Length);
+            // The first directory entry (track 18, sector 1): a PRG file named HELLO ...
+            int entry = 0x16600;
+            Assert.Equal(0x82, d64[entry + 2]);
+            Assert.Equal(Hex("48454c4c4f a0a0a0a0a0a0a0a0a0a0a0"), d64.Skip(entry + 5).Take(16));
+            // ... whose first block (tracks 1-17 have 21 sectors) holds the load address and the code
+            int block = ((d64[entry + 3] - 1) * 21 + d64[entry + 4]) * 256;
+            Assert.Equal(Hex("0108 a9018d20d0e8d0fd60"), d64.Skip(block + 2).Take(11));
+        }
+
+        [Fact]
+        public void D64WithoutC1541KeepsTheT64()
+        {
+            Run("-O=d64", "hello.asm");
+
+            Assert.Contains("ERROR: The file \"c1541\" doesn't exist. T64 file kept.", Errors);
+            Assert.True(File.Exists(Helper.GetTestFilePath("hello.t64")));
+            Assert.False(File.Exists(Helper.GetTestFilePath("hello.d64")));
+        }
     }
 }
