@@ -29,7 +29,7 @@ namespace Assembler.Tests
             AssertAllOk();
             Assert.True(Helper.CompareGeneratedFiles("hello.bin"));
         }
-    
+
         [Fact]
         public void ASecondArgumentNamesTheOutputFile()
         {

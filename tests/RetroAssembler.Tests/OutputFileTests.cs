@@ -41,7 +41,7 @@ namespace Assembler.Tests
             Assert.Equal(5, t64[0x24]);
             Assert.Equal("S-CODE          ", Encoding.ASCII.GetString(t64, 0x70, 16));
         }
-    
+
         [Fact]
         public void D64IsMadeFromTheT64ByC1541AtVicePath()
         {
