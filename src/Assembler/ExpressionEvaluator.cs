@@ -130,17 +130,13 @@ namespace Assembler
         {
             EvalPositiveNumbers(tokens);
             EvalNegativeNumbers(tokens);
-            EvalNumbers(tokens, TokenTypes.Asterisk);   // "*" multiply
-            EvalNumbers(tokens, TokenTypes.Slash);      // "/" division
-            EvalNumbers(tokens, TokenTypes.Plus);       // "+" addition
-            EvalNumbers(tokens, TokenTypes.Minus);      // "-" substraction
+            EvalNumbers(tokens, TokenTypes.Asterisk, TokenTypes.Slash); // "*" multiply and "/" division, left to right
+            EvalNumbers(tokens, TokenTypes.Plus, TokenTypes.Minus);     // "+" addition and "-" substraction, left to right
             EvalByte(tokens, TokenTypes.SmallerThan);   // "<" low byte
             EvalByte(tokens, TokenTypes.BiggerThan);    // ">" high byte
 
-            EvalNumbers(tokens, TokenTypes.Plus);       // "+" addition
-            EvalNumbers(tokens, TokenTypes.Minus);      // "-" substraction
-            EvalNumbers(tokens, TokenTypes.ShiftLeft);      // "<<" shift left
-            EvalNumbers(tokens, TokenTypes.ShiftRight);     // ">>" shift right
+            EvalNumbers(tokens, TokenTypes.Plus, TokenTypes.Minus);     // "+" addition and "-" substraction, left to right
+            EvalNumbers(tokens, TokenTypes.ShiftLeft, TokenTypes.ShiftRight);   // "<<" shift left and ">>" shift right, left to right
             EvalNumbers(tokens, TokenTypes.Ampersand);      // "&" bitwise AND
             EvalNumbers(tokens, TokenTypes.Caret);          // "^" bitwise XOR
             EvalNumbers(tokens, TokenTypes.Pipe);           // "|" bitwise OR
@@ -192,6 +188,7 @@ namespace Assembler
                 // Increase the token index
                 i++;
             }
+            index = -1;     // No closing parenthesis, no expression left to evaluate
             return false;
         }
 
@@ -241,13 +238,24 @@ namespace Assembler
         /// Evaluate the selected math expression between two numbers.
         /// </summary>
         /// <param name="tokens">Tokens</param>
-        /// <param name="operation">Math operation</param>
-        private void EvalNumbers(TokenCollection tokens, TokenTypes operation)
+        /// <param name="operations">Math operations of the same precedence</param>
+        private void EvalNumbers(TokenCollection tokens, params TokenTypes[] operations)
         {
             int patternIndex = 0;
             do
             {
-                patternIndex = tokens.FindPattern(new TokenTypes[] { TokenTypes.Number, operation, TokenTypes.Number });
+                // The leftmost of the operations goes first
+                patternIndex = -1;
+                TokenTypes operation = TokenTypes.None;
+                foreach (TokenTypes type in operations)
+                {
+                    int index = tokens.FindPattern(new TokenTypes[] { TokenTypes.Number, type, TokenTypes.Number });
+                    if (index >= 0 && (patternIndex < 0 || index < patternIndex))
+                    {
+                        patternIndex = index;
+                        operation = type;
+                    }
+                }
                 if (patternIndex >= 0)
                 {
                     Token numberToken1 = tokens[patternIndex];

@@ -143,7 +143,7 @@ namespace Assembler
             else if (Type == NumberTypes.Float)
             {
                 Value = 0;
-                ValueFloat = System.Convert.ToDouble(numbers);
+                ValueFloat = System.Convert.ToDouble(numbers, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {

@@ -228,7 +228,7 @@ namespace Assembler
 
             int p = 0;
 
-            for (int count = 0; count != segment.Memory.DataLength; count++)
+            for (int count = 0; count != segment.Memory.MaximumAddress + 1 - startaddress; count++)
             {
                 if (p == 0)
                 {

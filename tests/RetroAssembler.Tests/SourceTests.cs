@@ -13,7 +13,7 @@ namespace Assembler.Tests
 
             AssertAllOk();
             Assert.Equal(Hex("0010 a919 a210 a041 8d0604 4c0c10 a202 ca d0fd a002 88 d0fd ea d0fd" +
-                " 05 08 31 02 10 01 00 00 01 34 12"), Bytes("syntax.bin"));
+                " 05 08 31 02 10 01 00 00 01 34 12 12 08 10"), Bytes("syntax.bin"));
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace Assembler.Tests
             Run("memory.asm");
 
             AssertAllOk();
-            Assert.Equal(Hex("0010 06010000bf0b0401fcfb 80daffda80250025 64320032 00b4ffb4 ff4b004b"), Bytes("memory.bin"));
+            Assert.Equal(Hex("0010 06010000bf0b0401fcfb 80daffda80250025 64320032 00b4ffb4 ff4b004b 64240a24"), Bytes("memory.bin"));
             Assert.True(Helper.CompareGeneratedFiles("dump.txt"));
             Assert.Equal(Hex("06010000"), Bytes("dump.bin"));
         }

@@ -19,3 +19,4 @@
         .generate "coswave", 0, 100, 4
         .generate "bouncewave", 0, 255, 4
         .generate "bouncewave", 0, 255, 4, 1
+        .generate "bouncewave", 10, 100, 4, 1

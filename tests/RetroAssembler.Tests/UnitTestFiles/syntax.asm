@@ -17,3 +17,4 @@ second  ldy #2                  ; a0 02
 @@wait  nop                     ; ea, a regional label lives on past global labels
 third   bne @@wait              ; d0 fd
 message .byte (SCREEN >> 8) + 1, 10 - 4 / 2, $f0 & $3c | 1, 3 ^ 1, 1 << 4, 5 > 3, 2 == 3, 1 && 0, 1 || 0, <$1234, >$1234
+        .byte 12 / 2 * 3, 10 - 4 + 2, 8 >> 1 << 2 ; left to right

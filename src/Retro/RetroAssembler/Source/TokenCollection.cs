@@ -270,7 +270,7 @@ namespace Assembler
         {
             if (Items.Count >= list.Length)
             {
-                for (int i = 0; i != Items.Count; i++)
+                for (int i = 0; i + list.Length <= Items.Count; i++)
                 {
                     bool found = true;
 
