@@ -664,9 +664,9 @@ namespace Assembler
             RenameAlternateDirectives();
 
             // 3. Check the first token of a code line
-            TokenTypes ftt = Tokens.GetTokenType(0);
-            if (ftt != TokenTypes.Label && ftt != TokenTypes.Directive && ftt != TokenTypes.Mnemonic &&
-                ftt != TokenTypes.Asterisk && ftt != TokenTypes.Comment && ftt != TokenTypes.None)
+            TokenTypes firstTokenType = Tokens.GetTokenType(0);
+            if (firstTokenType != TokenTypes.Label && firstTokenType != TokenTypes.Directive && firstTokenType != TokenTypes.Mnemonic &&
+                firstTokenType != TokenTypes.Asterisk && firstTokenType != TokenTypes.Comment && firstTokenType != TokenTypes.None)
             {
                 ParserError = ParserErrorTypes.InvalidFirstTokenType;
                 ParserErrorText = "The code line must start with a Label, Directive or Mnemonic.";
@@ -674,17 +674,17 @@ namespace Assembler
             }
 
             // 4. Multiple directives or mnemonics
-            int dcount = Tokens.CountTokenType(TokenTypes.Directive);
-            int mcount = Tokens.CountTokenType(TokenTypes.Mnemonic);
+            int directiveCount = Tokens.CountTokenType(TokenTypes.Directive);
+            int mnemonicCount = Tokens.CountTokenType(TokenTypes.Mnemonic);
 
-            if (dcount > 1)
+            if (directiveCount > 1)
             { 
                 ParserError = ParserErrorTypes.MultipleDirectives;
                 ParserErrorText = "Only one Directive is allowed in a code line.";
                 return;
             }
 
-            if (mcount > 1)
+            if (mnemonicCount > 1)
             {
                 ParserError = ParserErrorTypes.MultipleMnemonics;
                 ParserErrorText = "Only one Mnemonic is allowed in a code line.";
@@ -692,7 +692,7 @@ namespace Assembler
             }
 
             // 5. Directives and mnemonics in the same code line
-            if (dcount > 0 && mcount > 0)
+            if (directiveCount > 0 && mnemonicCount > 0)
             {
                 ParserError = ParserErrorTypes.InvalidSyntax;
                 ParserErrorText = "Directives and Mnemonics are not allowed in the same code line.";
@@ -808,12 +808,12 @@ namespace Assembler
             // The 6502 target syntax allows for using an equals sign after an
             // asterisk, used to move the program counter, to set the
             // current code position to the value behind.
-            int ai = Tokens.GetTokenIndex(TokenTypes.Asterisk);
-            if (ai >= 0 && Tokens.GetTokenType(ai + 1) == TokenTypes.Equals)
+            int asteriskIndex = Tokens.GetTokenIndex(TokenTypes.Asterisk);
+            if (asteriskIndex >= 0 && Tokens.GetTokenType(asteriskIndex + 1) == TokenTypes.Equals)
             {
-                Tokens[ai].Type = TokenTypes.Directive;
-                Tokens[ai].Text = ".org";
-                Tokens.RemoveToken(ai + 1);
+                Tokens[asteriskIndex].Type = TokenTypes.Directive;
+                Tokens[asteriskIndex].Text = ".org";
+                Tokens.RemoveToken(asteriskIndex + 1);
                 return;
             }
 

@@ -171,15 +171,15 @@ namespace Assembler
             {
                 string arguments = string.Format(@"-format ""retro assembler"",01 d64 ""{0}"" -tape ""{1}""", d64Filename, t64Filename);
 
-                ProcessStartInfo psi = new ProcessStartInfo();
-                psi.FileName = converter;
-                psi.Arguments = arguments;
-                psi.WindowStyle = ProcessWindowStyle.Hidden;
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = converter;
+                startInfo.Arguments = arguments;
+                startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                Process p = Process.Start(psi);
-                p.WaitForExit();
+                Process process = Process.Start(startInfo);
+                process.WaitForExit();
 
-                if (p.ExitCode != 0)
+                if (process.ExitCode != 0)
                 {
                     Console.Error.WriteLine(@"ERROR: The D64 creation was unsuccessful, c1541 returned with an error. T64 file kept.");
                     result = false;
@@ -189,7 +189,7 @@ namespace Assembler
                     result = true;
                 }
 
-                p.Dispose();
+                process.Dispose();
             }
             catch
             {
@@ -226,26 +226,26 @@ namespace Assembler
                 startaddress = segment.Memory.MinimumAddress & 0xFFFFF0;
             }
 
-            int p = 0;
+            int lineBytes = 0;
 
             for (int count = 0; count != segment.Memory.MaximumAddress + 1 - startaddress; count++)
             {
-                if (p == 0)
+                if (lineBytes == 0)
                 {
                     sb.AppendFormat("{0:X04}", startaddress + count);
                 }
 
                 sb.AppendFormat(" {0:X02}", segment.Memory.GetByte(startaddress + count));
-                p++;
+                lineBytes++;
 
-                if (p == 8)
+                if (lineBytes == 8)
                 {
-                    p = 0;
+                    lineBytes = 0;
                     sb.AppendLine();
                 }
             }
 
-            if (p > 0)
+            if (lineBytes > 0)
             {
                 sb.AppendLine();
             }
@@ -259,11 +259,11 @@ namespace Assembler
             sb.AppendFormat("//Memory Dump - Start Address ${0:x04}", startAddress);
             sb.AppendLine().AppendLine();
 
-            int p = 0;
+            int lineBytes = 0;
 
             for (int count = 0; count != bytes.Count; count++)
             {
-                if (p == 0)
+                if (lineBytes == 0)
                 {
                     sb.Append(".byte ");
                 }
@@ -273,11 +273,11 @@ namespace Assembler
                 }
 
                 sb.AppendFormat("${0:x02}",bytes[count]);
-                p++;
+                lineBytes++;
 
-                if (p == 8)
+                if (lineBytes == 8)
                 {
-                    p = 0;
+                    lineBytes = 0;
                     sb.AppendLine();
 
                     if ((count + 1) % 256 == 0)

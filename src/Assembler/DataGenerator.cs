@@ -99,15 +99,15 @@ namespace Assembler
 
             // Check if we have one or two bytes
             bool isByte = true;
-            int messageLength = sizeInEntries;
+            int outputLength = sizeInEntries;
             if (maximum > byte.MaxValue)
             {
                 isByte = false;
-                messageLength = sizeInEntries * 2;
+                outputLength = sizeInEntries * 2;
             }
 
             // Build a list of correct size with zeros
-            for (int i = 0; i != messageLength; i++)
+            for (int i = 0; i != outputLength; i++)
             {
                 output.Add(0);
             }
@@ -215,20 +215,20 @@ namespace Assembler
 
             // Check if we have one or two bytes
             bool isByte = true;
-            int messageLength = sizeInEntries;
+            int outputLength = sizeInEntries;
             if (maximum > byte.MaxValue)
             {
                 isByte = false;
-                messageLength = sizeInEntries * 2;
+                outputLength = sizeInEntries * 2;
             }
 
             // Build a list of correct size with zeros
-            for (int i = 0; i != messageLength; i++)
+            for (int i = 0; i != outputLength; i++)
             {
                 output.Add(0);
             }
 
-            double radian = 0;
+            double waveValue = 0;
             int value = 0;
             double amplitude = (maximum - minimum) / 2.0;
 
@@ -238,13 +238,13 @@ namespace Assembler
                 double angle = (360.0 / sizeInEntries * i) + angleOffset;
                 if (waveType == 1)
                 {
-                    radian = Math.Cos((Math.PI / 180.0) * angle);
+                    waveValue = Math.Cos((Math.PI / 180.0) * angle);
                 }
                 else
                 { 
-                    radian = Math.Sin((Math.PI / 180.0) * angle);
+                    waveValue = Math.Sin((Math.PI / 180.0) * angle);
                 }
-                value = Convert.ToInt32(radian * amplitude + amplitude) + minimum;
+                value = Convert.ToInt32(waveValue * amplitude + amplitude) + minimum;
 
                 // Write the bytes into the correct position
                 if (isByte)

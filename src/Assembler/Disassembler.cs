@@ -74,11 +74,11 @@ namespace Assembler
 
             do
             {
-                byte bb = memory.GetByte(index);
-                Instruction instruction = target.GetCpuInstruction(bb);
+                byte opCode = memory.GetByte(index);
+                Instruction instruction = target.GetCpuInstruction(opCode);
                 if (instruction == null)
                 {
-                    instruction = new Instruction(target.GetCpu(), "???", AddressingTypes.None, bb);
+                    instruction = new Instruction(target.GetCpu(), "???", AddressingTypes.None, opCode);
                 }
                 if (instruction.Operands == 2)
                 {

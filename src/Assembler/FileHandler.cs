@@ -228,13 +228,13 @@ namespace Assembler
 
                 CreateFullPath(path);
 
-                using (BinaryWriter sw = new BinaryWriter(File.Open(path, FileMode.OpenOrCreate, FileAccess.Write)))
+                using (BinaryWriter writer = new BinaryWriter(File.Open(path, FileMode.OpenOrCreate, FileAccess.Write)))
                 {
-                    foreach (var hb in headerBytes)
+                    foreach (var headerByte in headerBytes)
                     {
-                        sw.Write(hb);
+                        writer.Write(headerByte);
                     }
-                    sw.Write(bytes.ToArray());
+                    writer.Write(bytes.ToArray());
                 }
             }
             catch
@@ -264,9 +264,9 @@ namespace Assembler
 
                 CreateFullPath(path);
 
-                using (BinaryWriter sw = new BinaryWriter(File.Open(path, FileMode.OpenOrCreate, FileAccess.Write)))
+                using (BinaryWriter writer = new BinaryWriter(File.Open(path, FileMode.OpenOrCreate, FileAccess.Write)))
                 {
-                    sw.Write(bytes.ToArray());
+                    writer.Write(bytes.ToArray());
                 }
             }
             catch
@@ -374,12 +374,12 @@ namespace Assembler
                 return file;
             }
 
-            foreach (var p in includePaths)
+            foreach (var includePath in includePaths)
             {
-                string temp = Path.Combine(p, file);
-                if (Exists(temp))
+                string path = Path.Combine(includePath, file);
+                if (Exists(path))
                 { 
-                    return temp;
+                    return path;
                 }
             }
 

@@ -193,18 +193,18 @@ namespace Assembler
             int saveCurrentAddress = this.CurrentAddress;
             int startAddress = parameters[0];
             int length = parameters[1];
-            int newStartAddress = 0;
-            int matchValue = 0;
+            int operand = 0;
+            int replacementValue = 0;
             byte bufferByte = 0;
 
             if( parameters.Count > 2 )
             {
-                newStartAddress = parameters[2];
+                operand = parameters[2];
             }
 
             if( parameters.Count > 3 )
             {
-                matchValue = parameters[3];
+                replacementValue = parameters[3];
             }
 
             if( length <= 0 )
@@ -217,52 +217,52 @@ namespace Assembler
                 switch( mode )
                 {
                     case "fill":
-                        this.SetByte( startAddress + bufferIndex, Utility.GetLowByte( newStartAddress ) );
+                        this.SetByte( startAddress + bufferIndex, Utility.GetLowByte( operand ) );
                         break;
 
                     case "copy":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        this.SetByte( newStartAddress + bufferIndex, bufferByte );
+                        this.SetByte( operand + bufferIndex, bufferByte );
                         break;
 
                     case "move":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        this.SetByte( newStartAddress + bufferIndex, bufferByte );
+                        this.SetByte( operand + bufferIndex, bufferByte );
                         this.SetByte( startAddress + bufferIndex, 0x00 );
                         break;
 
                     case "replace":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        if( bufferByte == Utility.GetLowByte( newStartAddress ) )
+                        if( bufferByte == Utility.GetLowByte( operand ) )
                         {
-                            this.SetByte( startAddress + bufferIndex, Utility.GetLowByte( matchValue ) );
+                            this.SetByte( startAddress + bufferIndex, Utility.GetLowByte( replacementValue ) );
                         }
                         break;
 
                     case "add":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Utility.GetLowByte( bufferByte + newStartAddress );
+                        bufferByte = Utility.GetLowByte( bufferByte + operand );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
 
                     case "subtract":
                     case "sub":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Utility.GetLowByte( bufferByte - newStartAddress );
+                        bufferByte = Utility.GetLowByte( bufferByte - operand );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
 
                     case "shiftleft":
                     case "left":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Utility.GetLowByte( ( bufferByte ) << newStartAddress );
+                        bufferByte = Utility.GetLowByte( ( bufferByte ) << operand );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
 
                     case "shiftright":
                     case "right":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Utility.GetLowByte( ( bufferByte ) >> newStartAddress );
+                        bufferByte = Utility.GetLowByte( ( bufferByte ) >> operand );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
 
@@ -276,19 +276,19 @@ namespace Assembler
                     case "xor":
                     case "eor":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Convert.ToByte( bufferByte ^ Utility.GetLowByte( newStartAddress ) );
+                        bufferByte = Convert.ToByte( bufferByte ^ Utility.GetLowByte( operand ) );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
 
                     case "or":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Convert.ToByte( bufferByte | Utility.GetLowByte( newStartAddress ) );
+                        bufferByte = Convert.ToByte( bufferByte | Utility.GetLowByte( operand ) );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
 
                     case "and":
                         bufferByte = this.GetByte( startAddress + bufferIndex );
-                        bufferByte = Convert.ToByte( bufferByte & Utility.GetLowByte( newStartAddress ) );
+                        bufferByte = Convert.ToByte( bufferByte & Utility.GetLowByte( operand ) );
                         this.SetByte( startAddress + bufferIndex, bufferByte );
                         break;
                 }

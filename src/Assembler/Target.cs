@@ -203,7 +203,7 @@ namespace Assembler
         {
             bool showAddressesInFilename = true;
             string filenameFormat = "{0}_${2:x04}-${3:x04}.{1}";
-            string filenameFormat2 = "{0}-{2}_${3:x04}-${4:x04}.{1}";
+            string segmentFilenameFormat = "{0}-{2}_${3:x04}-${4:x04}.{1}";
 
             if( !this.settings.ShowAddressesInFilename || 
                 this.settings.OutputFileType == FileTypes.D64 || 
@@ -277,7 +277,7 @@ namespace Assembler
                         if( showAddressesInFilename )
                         {
                             filename = string.Format( 
-                                filenameFormat2, baseFilename, outputFileExt,
+                                segmentFilenameFormat, baseFilename, outputFileExt,
                                 itemSegment.Name.Replace( " ", "" ).Replace("'", ""),
                                 itemSegment.Memory.MinimumAddress, 
                                 itemSegment.Memory.MaximumAddress);

@@ -276,24 +276,24 @@ namespace Assembler
 
                     for (int j = 0; j != list.Length; j++)
                     {
-                        TokenTypes a = GetTokenType(i + j);
-                        TokenTypes b = list[j];
+                        TokenTypes type = GetTokenType(i + j);
+                        TokenTypes patternType = list[j];
 
-                        if (b == TokenTypes.Any)
+                        if (patternType == TokenTypes.Any)
                         {
                             continue;
                         }
-                        else if (b == TokenTypes.NotNumber)
+                        else if (patternType == TokenTypes.NotNumber)
                         {
-                            if (a == TokenTypes.Number)
+                            if (type == TokenTypes.Number)
                             {
                                 found = false;
                                 break;
                             }
                         }
-                        else if (b == TokenTypes.StringOrCharacter)
+                        else if (patternType == TokenTypes.StringOrCharacter)
                         {
-                            if (a == TokenTypes.QuoteDouble || a == TokenTypes.QuoteSingle)
+                            if (type == TokenTypes.QuoteDouble || type == TokenTypes.QuoteSingle)
                             {
                                 continue;
                             }
@@ -303,7 +303,7 @@ namespace Assembler
                                 break;
                             }
                         }
-                        else if (a != b)
+                        else if (type != patternType)
                         {
                             found = false;
                             break;
