@@ -335,8 +335,7 @@ namespace Assembler
             }
 
             parser.GlobalLineNumber = 1;
-            ParserCallTypes parserCallType = ParserCallTypes.Default;
-            parser.Parse(parserMode, 0, CodeLines, 0, parserCallType);
+            parser.Parse(parserMode, 0, CodeLines, 0, ParserCallTypes.Default);
             return true;
         }
     }

@@ -145,9 +145,7 @@ namespace Assembler
 
         byte[] GetBytes(List<byte> buffer, int startIndex, int count)
         {
-            var sub = buffer.GetRange(startIndex, count);
-
-            return sub.ToArray();
+            return buffer.GetRange(startIndex, count).ToArray();
         }
 
         public bool ConvertT64toD64(string t64Filename)

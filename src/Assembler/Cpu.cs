@@ -119,8 +119,7 @@ namespace Assembler {
         #endregion
         #region "Private Methods"
         private void SetInstructions_M6502() {
-            string iname = "";
-            iname = "ADC";
+            string iname = "ADC";
             Instructions.Add(new Instruction(this, iname, AddressingTypes.Imm8, 0x69));
             Instructions.Add(new Instruction(this, iname, AddressingTypes.A8, 0x65));
             Instructions.Add(new Instruction(this, iname, AddressingTypes.A8X, 0x75));
@@ -420,8 +419,7 @@ namespace Assembler {
         }
         private void SetInstructions_M65C02() {
             SetInstructions_M6502();
-            string iname = "";
-            iname = "ADC";
+            string iname = "ADC";
             Instructions.Add(new Instruction(this, iname, AddressingTypes.I8, 0x72));
             iname = "AND";
             Instructions.Add(new Instruction(this, iname, AddressingTypes.I8, 0x32));

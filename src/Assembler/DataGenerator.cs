@@ -127,7 +127,7 @@ namespace Assembler
                 if (absoluteValuesOnly == 1)
                 {
                     // Create a positive only bounce by flipping the absolute value
-                    value = (int)(maximum + minimum - value);
+                    value = maximum + minimum - value;
                 }
 
                 // Write the bytes into the correct position

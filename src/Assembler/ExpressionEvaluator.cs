@@ -121,9 +121,6 @@ namespace Assembler
                 // Remove the rest of the tokens that have not been evaluated
                 originalTokens.RemoveToken(index + tempTokens.Count);
             }
-
-            tempTokens.Clear();
-            tempTokens = null;
         }
 
         private void EvaluateOnTokens(TokenCollection tokens)
@@ -225,8 +222,7 @@ namespace Assembler
                 if (patternIndex >= 0)
                 {
                     Token numberToken = tokens[patternIndex + 2];
-                    int value = -1 * numberToken.NumberValue;
-                    numberToken.NumberValue = value;
+                    numberToken.NumberValue = -numberToken.NumberValue;
                     numberToken.Text = "-" + numberToken.Text;
                     tokens.RemoveToken(patternIndex + 1);   // remove minus token
                 }
@@ -273,7 +269,7 @@ namespace Assembler
                             numberToken1.NumberValue = numberToken1.NumberValue * numberToken2.NumberValue;
                             break;
                         case TokenTypes.Slash:
-                            numberToken1.NumberValue = Convert.ToInt32(numberToken1.NumberValue / numberToken2.NumberValue);
+                            numberToken1.NumberValue = numberToken1.NumberValue / numberToken2.NumberValue;
                             break;
                         case TokenTypes.Ampersand:
                             numberToken1.NumberValue = numberToken1.NumberValue & numberToken2.NumberValue;
@@ -480,7 +476,6 @@ namespace Assembler
                 patternIndex = tokens.FindPattern(new TokenTypes[] { TokenTypes.NotNumber, operation, TokenTypes.Number });
                 if (patternIndex >= 0)
                 {
-                    Token opToken = tokens[patternIndex + 1];
                     Token numberToken = tokens[patternIndex + 2];
 
                     switch (operation)

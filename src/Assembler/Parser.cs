@@ -1184,7 +1184,7 @@ namespace Assembler
                         }
 
                         // Create segment if it doesn't exist yet
-                        if (target.SegmentExists(name) == false)
+                        if (exists == false)
                         {
                             if (CheckMemorySizeLimit(memorySizeKB) == false)
                             {

@@ -107,7 +107,7 @@ namespace Assembler
 
         public Segment CreateSegment( string name, int startAddress, int memorySizeKB )
         {
-            if( memorySizeKB > 131072 )
+            if( memorySizeKB > this.MaxMemorySizeKB )
             {
                 return null;
             }
@@ -278,7 +278,7 @@ namespace Assembler
                         {
                             filename = string.Format( 
                                 segmentFilenameFormat, baseFilename, outputFileExt,
-                                itemSegment.Name.Replace( " ", "" ).Replace("'", ""),
+                                segmentNameString,
                                 itemSegment.Memory.MinimumAddress, 
                                 itemSegment.Memory.MaximumAddress);
                         }

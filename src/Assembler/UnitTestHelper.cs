@@ -79,8 +79,6 @@ namespace Assembler
                         offset += result;
                         length -= result;
                     }
-                    stream.Close();
-                    stream.Dispose();
                 }
             }
             catch
