@@ -23,7 +23,6 @@ namespace Assembler
     // Argument index/lookup table.
     private Dictionary<string, int> ArgumentIndex = new Dictionary<string, int>();
 
-    //* Methods
     /////////////////////////////////////////////////////////////////////////////////////////////////
     /// <summary>
     /// Add code line.
@@ -40,7 +39,6 @@ namespace Assembler
       CodeLines.Add(codeLine);
     }
 
-    //* Methods
     /////////////////////////////////////////////////////////////////////////////////////////////////
     /// <summary>
     /// Creates a new macro.
@@ -126,7 +124,6 @@ namespace Assembler
       return true;
     }
 
-    //* Methods
     /////////////////////////////////////////////////////////////////////////////////////////////////
     /// <summary>
     /// Creates a new function.
