@@ -178,14 +178,14 @@ namespace Assembler
                 else if (text.StartsWith("-D="))
                 {
                     int count = 0;
-                    string[] val = text.Substring(3).Split(',');
-                    for(int a = 0; a < val.Length; a++, count++)
+                    string[] values = text.Substring(3).Split(',');
+                    for(int a = 0; a < values.Length; a++, count++)
                     {
-                        string text2 = val[a];
+                        string value = values[a];
                         switch(count)
                         {
                             case 0:
-                                NumberInfo numberInfo = NumberInfo.Get(text2);
+                                NumberInfo numberInfo = NumberInfo.Get(value);
                                 if(numberInfo.Value < 0)
                                 {
                                     Settings.Current.DisassemblerOffset = System.Convert.ToUInt32(numberInfo.Value * -1);
@@ -197,10 +197,10 @@ namespace Assembler
                                 }
                                 break;
                             case 1:
-                                Settings.Current.DisassemblerFrom = NumberInfo.Get(text2).ValueUInt32;
+                                Settings.Current.DisassemblerFrom = NumberInfo.Get(value).ValueUInt32;
                                 break;
                             case 2:
-                                Settings.Current.DisassemblerLength = NumberInfo.Get(text2).ValueUInt32;
+                                Settings.Current.DisassemblerLength = NumberInfo.Get(value).ValueUInt32;
                                 break;
                         }
                     }
