@@ -82,7 +82,7 @@ namespace Assembler
 
         public bool IsSet( int address )
         {
-            if( address < this.MemoryMapBuffer.Length && this.MemoryMapBuffer[address] == 0x01 )
+            if( address >= 0 && address < this.MemoryMapBuffer.Length && this.MemoryMapBuffer[address] == 0x01 )
             {
                 return true;
             }
@@ -214,6 +214,9 @@ namespace Assembler
 
             for( int bufferIndex = 0; bufferIndex != length; bufferIndex++ )
             {
+                // Copy and move from the end when the destination lies above the source, so no byte is overwritten before it is read
+                int copyIndex = operand > startAddress ? length - 1 - bufferIndex : bufferIndex;
+
                 switch( mode )
                 {
                     case "fill":
@@ -221,14 +224,14 @@ namespace Assembler
                         break;
 
                     case "copy":
-                        bufferByte = this.GetByte( startAddress + bufferIndex );
-                        this.SetByte( operand + bufferIndex, bufferByte );
+                        bufferByte = this.GetByte( startAddress + copyIndex );
+                        this.SetByte( operand + copyIndex, bufferByte );
                         break;
 
                     case "move":
-                        bufferByte = this.GetByte( startAddress + bufferIndex );
-                        this.SetByte( operand + bufferIndex, bufferByte );
-                        this.SetByte( startAddress + bufferIndex, 0x00 );
+                        bufferByte = this.GetByte( startAddress + copyIndex );
+                        this.SetByte( operand + copyIndex, bufferByte );
+                        this.SetByte( startAddress + copyIndex, 0x00 );
                         break;
 
                     case "replace":
