@@ -73,6 +73,7 @@ namespace Assembler
             cLine.HasCodeContent = HasCodeContent;
             cLine.ParserError = ParserError;
             cLine.ParserErrorText = ParserErrorText;
+            cLine.CommentBlockOpened = CommentBlockOpened;
             cLine.Tokens = Tokens.Clone();
             return cLine;
         }
@@ -438,9 +439,17 @@ namespace Assembler
 
                 if (token.Text.Length > 0)
                 {
-                    if (token.NumberType == NumberTypes.Hexadecimal) { token.NumberValue = int.Parse(token.Text, System.Globalization.NumberStyles.HexNumber); }
-                    else if (token.NumberType == NumberTypes.Binary) { token.NumberValue = Convert.ToInt32(token.Text, 2); }
-                    else { token.NumberValue = Convert.ToInt32(token.Text); }
+                    try
+                    {
+                        if (token.NumberType == NumberTypes.Hexadecimal) { token.NumberValue = int.Parse(token.Text, System.Globalization.NumberStyles.HexNumber); }
+                        else if (token.NumberType == NumberTypes.Binary) { token.NumberValue = Convert.ToInt32(token.Text, 2); }
+                        else { token.NumberValue = Convert.ToInt32(token.Text); }
+                    }
+                    catch
+                    {
+                        // Over 32 bits, or a digit that isn't 0-9
+                        token.ErrorType = TokenErrorTypes.InvalidNumber;
+                    }
                 }
                 else
                 {
