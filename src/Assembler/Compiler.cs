@@ -269,7 +269,7 @@ namespace Assembler
 
         private void ProcessEndMacro(CodeLine codeLine)
         {
-            if (!InMacro)
+            if (!InMacro || CurrentMacro.IsFunction)
             {
                 codeLine.ParserError = ParserErrorTypes.InvalidSyntax;
                 codeLine.ParserErrorText = "Currently not in a Macro.";
@@ -314,7 +314,7 @@ namespace Assembler
 
         private void ProcessEndFunction(CodeLine codeLine)
         {
-            if (!InMacro)
+            if (!InMacro || !CurrentMacro.IsFunction)
             {
                 codeLine.ParserError = ParserErrorTypes.InvalidSyntax;
                 codeLine.ParserErrorText = "Currently not in a Function.";
