@@ -308,7 +308,7 @@ namespace Assembler
         public static string GetFileNameWithoutExtension(string filename)
         {
             string result = new FileInfo(filename).Name;
-            int index = result.IndexOf('.');
+            int index = result.LastIndexOf('.');
             if (index >= 0)
             {
                 result = result.Substring(0, index);

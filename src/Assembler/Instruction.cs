@@ -87,7 +87,7 @@ namespace Assembler
         {
             int operands = 0;
 
-            switch (this.AddressingType)
+            switch (addressingType)
             {
                 case AddressingTypes.Imm8:
                 case AddressingTypes.A8:
