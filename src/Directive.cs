@@ -100,7 +100,10 @@ namespace Assembler
                 else if (!IsMatchingPattern())
                 {
                     SetFormatError();
+                    return;
                 }
+
+                if (min > max) { SetFormatError(); return; }
 
                 MainLabel.Value = Settings.Random.Next(min, max);
             }
@@ -887,6 +890,7 @@ namespace Assembler
             if (!target.Segments.Current.Memory.IsEmpty && !target.Segments.Current.AddressDefined)
             {
                 SetFormatError(string.Format("The segment {0} contains relocatable data, you can't set a memory address for further data stored in it. Create a new segment, or set a start address for this segment before your first line of code for it.", target.Segments.Current.Name));
+                return;
             }
 
             if (IsMatchingPattern(TokenTypes.Number))

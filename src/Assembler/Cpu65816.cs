@@ -109,7 +109,11 @@ namespace Assembler
 
             if (instruction.Name == "xce")
             {
-                FlagEmulation = FlagCarry;
+                // Exchange carry and emulation; emulation mode forces 8-bit memory and index registers
+                bool carry = FlagCarry;
+                FlagCarry = FlagEmulation;
+                FlagEmulation = carry;
+                if (FlagEmulation) { FlagMemory = true; FlagIndexRegister = true; }
                 return;
             }
 			
